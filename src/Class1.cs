@@ -224,7 +224,7 @@ namespace GSMNet
         public static int GM_SMS_SendMsg(string phoneNumber, string msg,int mode)
         {
             Encode_Msg sendMsgTemp = new Encode_Msg();
-            sendMsgTemp.mode = GSM_UCS2;
+            sendMsgTemp.mode = mode;
             sendMsgTemp.phoneNumber = phoneNumber;
             sendMsgTemp.msg = msg;
             return GM_SMS_SendMsg(sendMsgTemp);
@@ -244,7 +244,7 @@ namespace GSMNet
 
             retVal = GM_SMS_GetNewMsg1(ref recMsg);
             
-            if (retVal != GM_NOERROR)
+            if (retVal == GM_NOERROR)
             {
                 //recv successfully,get msg parameter
                 //phoneNumber
