@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using GSMNet;
 using Xunit;
 
@@ -10,6 +9,7 @@ namespace GSMNet.Tests
     public class GSMTests
     {
         const string Phone = "13800138000";
+        const string TimeStamp = @"^\d\d/\d\d/\d\d,\d\d:\d\d:\d\d$";   //"yy/MM/dd,HH:mm:ss"
 
         //打开模块, 并读掉之前的测试留下的短信
         static void OpenModemWithEmptyInbox()
@@ -71,7 +71,7 @@ namespace GSMNet.Tests
             Encode_Msg first = new Encode_Msg();
             Assert.Equal(1, GSM.GM_SMS_GetNewMsg(ref first));
             Assert.Equal(Phone, first.phoneNumber);
-            Assert.Matches(@"^\d\d/\d\d/\d\d,\d\d:\d\d:\d\d$", first.time);
+            Assert.Matches(TimeStamp, first.time);
             Assert.Equal("你好 hello", first.msg);
             Assert.Equal(GSM.GSM_UCS2, first.mode);
 
@@ -79,7 +79,7 @@ namespace GSMNet.Tests
             int mode = -1;
             Assert.Equal(1, GSM.GM_SMS_GetNewMsg(ref phone, ref time, ref text, ref mode));
             Assert.Equal(("10086", longText, GSM.GSM_7BIT), (phone, text, mode));
-            Assert.Matches(@"^\d\d/\d\d/\d\d,\d\d:\d\d:\d\d$", time);
+            Assert.Matches(TimeStamp, time);
 
             //没有新短信: 返回0, 参数不变
             Assert.Equal(0, GSM.GM_SMS_GetNewMsg(ref phone, ref time, ref text, ref mode));
