@@ -82,10 +82,7 @@ namespace GSMNet
 
             // Major version is the high bits and minor the low byte, shown as two hex digits:
             // 0x0203 gives "2.03".
-            string libVersion = (version >> 8) + "." + (version & 0xff).ToString("X2");
-            
-
-            return libVersion;
+            return (version >> 8) + "." + (version & 0xff).ToString("X2");
         }
 
 
@@ -103,8 +100,6 @@ namespace GSMNet
         //GM_SYS_InitModem函数
         public static int GM_SYS_InitModem(string PinNum, int modem)
         {
-            int retVal;
-            
             SYSProfile sysProfile = new SYSProfile();
             
             // Must be exactly 5 bytes to match SizeConst in SYSProfile. A PIN that encodes to more
@@ -114,10 +109,7 @@ namespace GSMNet
             Array.Copy(pinBuff, 0, sysProfile.PINCode, 0, pinBuff.Length);
             sysProfile.modemPort = modem;
 
-
-            retVal = GM_SYS_InitModem1(sysProfile);
-
-            return retVal;
+            return GM_SYS_InitModem1(sysProfile);
         }
 
 
@@ -163,8 +155,6 @@ namespace GSMNet
             sendMsg.msg = new byte[Msg_Len];
             sendMsg.time = new byte[Time_Len];
 
-            int retVal;
-
             //phoneNumber
             byte[] phoneBuff = System.Text.Encoding.Default.GetBytes(strMsg.phoneNumber);
             Array.Copy(phoneBuff, 0, sendMsg.phoneNumber, 0, phoneBuff.Length);
@@ -191,7 +181,7 @@ namespace GSMNet
                 for (int i = 0; i < charMsgBuff.Length; i++)
                 {
                     // Each char is stored big-endian, high byte first: U+4E2D becomes 0x4E, 0x2D.
-                    sendMsg.msg[2 * i] = (byte)((charMsgBuff[i] & 0xff00) >> 8); ;
+                    sendMsg.msg[2 * i] = (byte)((charMsgBuff[i] & 0xff00) >> 8);
                     sendMsg.msg[2 * i+1] = (byte)(charMsgBuff[i] & 0x00ff);
                 }
  
@@ -215,9 +205,7 @@ namespace GSMNet
                 sendMsg.dataLen = (byte)strMsg.msg.Length;
             }
 
-            retVal = GM_SMS_SendMsg1(sendMsg);
-
-            return retVal;
+            return GM_SMS_SendMsg1(sendMsg);
         }
 
 
