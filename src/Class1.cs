@@ -277,7 +277,7 @@ namespace GSMNet
         public static int GM_SMS_GetNewMsg(ref string phoneNumber, ref string time, ref string msg, ref int mode)
         {
             Encode_Msg strMsg = new Encode_Msg();
-            if (GM_SMS_GetNewMsg(ref strMsg) != GM_NOERROR)
+            if (GM_SMS_GetNewMsg(ref strMsg) == 1)
             {
                 phoneNumber = strMsg.phoneNumber;
                 time = strMsg.time;
